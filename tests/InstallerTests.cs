@@ -43,13 +43,13 @@ namespace FLPluginInstaller.Tests
 			Start("", new[] { "sh", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/fl-studio.sh") }.Concat(args).ToArray()).WaitForExit();
 		}
 
-		// Runs the installer in cwd, presses OK on the box titled box unless it is null, and gives back
-		// the exit code and the console output.
+		// Runs the installer in cwd, presses OK on the box titled box (each second until it closes)
+		// unless box is null, and gives back the exit code and the console output.
 		private (int, string) Install(string box, string cwd, params string[] args)
 		{
 			var installer = Start(cwd, new[] { "mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FLPluginInstaller.exe") }.Concat(args).ToArray());
-			if (box != null)
-				Start("", "timeout", "60", "xdotool", "search", "--sync", "--name", "^" + box + "$", "windowfocus", "--sync", "key", "Return").WaitForExit();
+			for (int i = 0; box != null && i < 60 && !installer.WaitForExit(1000); i++)
+				Start("", "xdotool", "search", "--onlyvisible", "--name", "^" + box + "$", "windowfocus", "key", "Return").WaitForExit();
 			Assert.True(installer.WaitForExit(60000));
 			return (installer.ExitCode, installer.StandardOutput.ReadToEnd());
 		}
