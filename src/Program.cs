@@ -132,43 +132,39 @@ namespace FLPluginInstaller
 								pathsToCopy.Add(pathToCopy);
 						}
 					}
+				}
 
-					// Every collected path gets the same treatment: it is created if absent,
-					// emptied of its top-level files, then filled. This loop sits inside the flLoc
-					// check, so a path from the "FL Studio" value alone is never written when
-					// "Image-Line" is missing.
-					foreach (var path in pathsToCopy)
+				// Every collected path gets the same treatment: it is created if absent,
+				// emptied of its top-level files, then filled.
+				foreach (var path in pathsToCopy)
+				{
+					if (!Directory.Exists(path))
 					{
-						if (!Directory.Exists(path))
-						{
-							Directory.CreateDirectory(path);
-						}
+						Directory.CreateDirectory(path);
+					}
 
-						foreach (var file in Directory.GetFiles(path))
-						{
-							Console.WriteLine("Cleaning up existing file (" + file + ")");
-							File.Delete(file);
-						}
+					foreach (var file in Directory.GetFiles(path))
+					{
+						Console.WriteLine("Cleaning up existing file (" + file + ")");
+						File.Delete(file);
+					}
 
-						installedPaths.Add(path);
-						
-						foreach (var file in filesToCopy)
-						{
-							var copiedFilename = Path.GetFileName(file);
-							// Plain concatenation works only because every entry in pathsToCopy
-							// ends in a backslash.
-							var copiedFile = path + copiedFilename;
+					installedPaths.Add(path);
+					
+					foreach (var file in filesToCopy)
+					{
+						var copiedFilename = Path.GetFileName(file);
+						// Plain concatenation works only because every entry in pathsToCopy
+						// ends in a backslash.
+						var copiedFile = path + copiedFilename;
 
-							Console.WriteLine("Copying new file (" + copiedFile + ")");
-							// The overwrite flag is off, so two source files with the same file
-							// name make the second copy throw, which the outer catch reports.
-							File.Copy(file, copiedFile);
-						}
+						Console.WriteLine("Copying new file (" + copiedFile + ")");
+						// The overwrite flag is off, so two source files with the same file
+						// name make the second copy throw, which the outer catch reports.
+						File.Copy(file, copiedFile);
 					}
 				}
 
-				// This counts planned paths, not written ones, so it does not catch the case where
-				// only the "FL Studio" value was found and nothing was copied.
 				if (pathsToCopy.Count == 0)
 				{
 					return Fail("Plugin was not installed (didn't find any FL Studio versions to install to)");
@@ -177,8 +173,7 @@ namespace FLPluginInstaller
 				string installLocations = "Plugin (" + pluginName + ") installed to: \n";
 				foreach (var path in installedPaths)
 				{
-					// Spaces are replaced only in the displayed text, not on disk.
-					installLocations += path.Replace(' ', '_') + "\n";
+					installLocations += path + "\n";
 				}
 
 				MessageBox.Show(installLocations, "Success!", MessageBoxButtons.OK);			

@@ -79,6 +79,14 @@ namespace FLPluginInstaller.Tests
 			Assert.Equal(new[] { "b.txt", "c.txt" }, Installed(20, "dir"));
 		}
 
+		[Fact]
+		public void InstallsBesideTheExeWithoutTheImageLineValue()
+		{
+			FlStudio("-x", "fl", "20");
+			Assert.Equal(0, Install("Success!", "work", "P", "src/a.dll").Item1);
+			Assert.Equal(new[] { "a.dll" }, Installed(20, "P"));
+		}
+
 		[Theory]
 		[InlineData("fl 20", "missing.dll", "Failure: error opening source file (missing.dll)")]
 		[InlineData("", "src/a.dll", "Failure: Failed to find FL install location, is FL Studio installed?")]
