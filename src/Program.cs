@@ -57,7 +57,7 @@ namespace FLPluginInstaller
 
 					foreach (var arg in args)
 					{
-						if (pluginName == null)
+						if (pluginName == null && arg != "-s")
 							pluginName = arg;
 						else if (arg == "-s")
 							continue;
@@ -176,7 +176,8 @@ namespace FLPluginInstaller
 					installLocations += path + "\n";
 				}
 
-				MessageBox.Show(installLocations, "Success!", MessageBoxButtons.OK);			
+				if (!silent)
+					MessageBox.Show(installLocations, "Success!", MessageBoxButtons.OK);			
 			}
 			catch (Exception e)
 			{

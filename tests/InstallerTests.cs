@@ -83,7 +83,7 @@ namespace FLPluginInstaller.Tests
 		public void InstallsBesideTheExeWithoutTheImageLineValue()
 		{
 			FlStudio("-x", "fl", "20");
-			Assert.Equal(0, Install("Success!", "work", "P", "src/a.dll").Item1);
+			Assert.Equal(0, Install(null, "work", "P", "src/a.dll", "-s").Item1);
 			Assert.Equal(new[] { "a.dll" }, Installed(20, "P"));
 		}
 
